@@ -216,6 +216,7 @@ public class NetworkManagerWiz : Photon.PunBehaviour, Chat.IChatClientListener
         //! Stops the object from being destroyed on load 
         DontDestroyOnLoad(gameObject);
 
+        StartCoroutine(MasterPrint());
         Connect();
     }
 
@@ -1026,8 +1027,13 @@ public class NetworkManagerWiz : Photon.PunBehaviour, Chat.IChatClientListener
     private IEnumerator CheckVersionThen(System.Action onFound, System.Action onNotFound)
     {
         yield return new WaitForEndOfFrame();
-        // Only the not-found callback is ever called here, one frame after starting.
-        if (onNotFound != null)
+        // One frame after starting, a version in the settings' stealth list plays offline (found);
+        // any other goes on online (not found).
+        if (ServerSideSettings.CurrentSettings().UseStealthMode())
+        {
+            onFound();
+        }
+        else if (onNotFound != null)
         {
             onNotFound();
         }
