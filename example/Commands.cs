@@ -121,7 +121,7 @@ public static class Commands
         if (component is Image)
         {
             float fill = ((Image)component).fillAmount;
-            return fill < 1 ? string.Format(CultureInfo.InvariantCulture, "fill={0:0.00}", fill) : "";
+            return fill < 1 ? string.Format(CultureInfo.InvariantCulture, "fill={0:0.00}", fill) : "(image)";
         }
         if (component is Animator || component is Animation)
         {

@@ -16,6 +16,10 @@ public class OtherPlayer : MonoBehaviour, IChatClientListener
         RoomOptions options = new RoomOptions();
         options.isOpen = open;
         options.maxPlayers = 4;
+        options.customRoomProperties = new ExitGames.Client.Photon.Hashtable();
+        options.customRoomProperties.Add("map", (int)LevelManager.HostLevel());
+        options.customRoomProperties.Add("settings", JsonUtility.ToJson(new ServerSideSettings.Settings()));
+        options.customRoomProperties.Add("creator", displayName);
         PhotonServer.HostRoom(roomName, gameVersion, options, displayName);
     }
 

@@ -458,6 +458,7 @@ public class ServerSideSettings : MonoBehaviour
 
     public void DismissAlert()
     {
+        alertWindow.SetActive(false);
         // Only ever raises the stored id, so a dismissed alert never comes back.
         if (currentAlertId > PlayerPrefs.GetInt("dismissedAlertId", -1))
         {
