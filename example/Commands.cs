@@ -11,7 +11,8 @@ using UnityEngine.UI;
 /// "Object.Method [args]" calls that method on that object's component, then one frame runs;
 /// "wait N" runs N seconds of game time; "screen" prints what the screen shows.
 /// Arguments are numbers, true/false, text ("quoted" where it has spaces), or another object's name
-/// where a GameObject or component is wanted. A method's result, if any, is printed.
+/// where a GameObject or component is wanted. A method's result, if any, is printed; so is the value
+/// of "Object.field".
 /// </summary>
 public static class Commands
 {
@@ -44,10 +45,16 @@ public static class Commands
             {
                 MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(m => m.Name == target.Last() && args.Length <= m.GetParameters().Length && args.Length >= m.GetParameters().Count(p => !p.IsOptional));
+                FieldInfo field = type.GetField(target.Last(), BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (method != null)
                 {
                     Call(component, method, args);
                     Engine.Frame();
+                    return;
+                }
+                if (field != null)
+                {
+                    Console.WriteLine(field.GetValue(component));
                     return;
                 }
             }
@@ -86,6 +93,12 @@ public static class Commands
         if (type.IsEnum)
         {
             return Enum.Parse(type, arg);
+        }
+        if (type == typeof(object[]))
+        {
+            // A Photon callback's code and message: "code message", the code a short as Photon sends it.
+            string[] codeAndMsg = arg.Split(new[] { ' ' }, 2);
+            return new object[] { short.Parse(codeAndMsg[0]), codeAndMsg.Length > 1 ? codeAndMsg[1] : "" };
         }
         return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
     }

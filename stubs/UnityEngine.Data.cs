@@ -71,11 +71,6 @@ namespace UnityEngine
         {
             values.Remove(key);
         }
-
-        public static void DeleteAll()
-        {
-            values.Clear();
-        }
     }
 
     /// <summary>

@@ -213,11 +213,6 @@ namespace UnityEngine
         {
             return gameObject.GetComponentsInChildren<T>();
         }
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            gameObject.SendMessage(methodName, value);
-        }
     }
 
     public class Behaviour : Component
@@ -400,7 +395,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get { return Engine.FrameTime; } }
         public static int frameCount { get; internal set; }
     }
 
