@@ -43,14 +43,8 @@ namespace UnityEngine
             go.kept = true;
         }
 
-        public static void Destroy(Object target)
+        public static void Destroy(GameObject go)
         {
-            GameObject go = target as GameObject;
-            if (go == null)
-            {
-                target.destroyed = true;
-                return;
-            }
             foreach (Transform child in go.transform.children.ToArray())
             {
                 Destroy(child.gameObject);
