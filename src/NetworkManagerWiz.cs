@@ -169,7 +169,7 @@ public class NetworkManagerWiz : Photon.PunBehaviour, Chat.IChatClientListener
         {
             // Without cross-play the version string gets a suffix, which keeps these players in a
             // separate matchmaking pool.
-            splitPlayGameVersion = string.Format("{0}and", gameVersion);
+            splitPlayGameVersion = string.Format("{0}_AND", gameVersion);
         }
         networkManager = this;
         // Photon drops the connection after 3 s in the background.

@@ -72,8 +72,8 @@ public class RewardBox : MonoBehaviour
         {
             if(availableText != null)availableText.SetActive(true);
             // The box stays locked until at least one match has been played, the menu tutorial has
-            // reached step 2 and a rewarded video can be shown.
-            if (GameController.matchesRun == 0 || GameController.menuTutorialStatus < 2 || !AdController.Instance().IsRewardedVideoAvailable())
+            // reached step 2 and a rewarded video can be shown, or ads are off.
+            if (GameController.matchesRun == 0 || GameController.menuTutorialStatus < 2 || (AdController.noAds == 0 && !AdController.Instance().IsRewardedVideoAvailable()))
             {
                 anim.SetBool("Ready", false);
                 availableAnim.SetBool("Ready", false);

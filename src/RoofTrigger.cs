@@ -66,7 +66,7 @@ public class RoofTrigger : MonoBehaviour
         List<GameObject> roofs = new List<GameObject>();
         foreach (BoxCollider boxCollider in GetComponentsInChildren<BoxCollider>())
         {
-            Collider[] colliders = Physics.OverlapBox(transform.TransformPoint(boxCollider.center), boxCollider.size / 2, transform.rotation, 1 << LayerMask.NameToLayer("Roof"), QueryTriggerInteraction.Collide);
+            Collider[] colliders = Physics.OverlapBox(boxCollider.transform.TransformPoint(boxCollider.center), Vector3.Scale(boxCollider.size / 2, boxCollider.transform.lossyScale), boxCollider.transform.rotation, 1 << LayerMask.NameToLayer("Roof"), QueryTriggerInteraction.Collide);
             foreach (Collider collider in colliders)
             {
                 if (!roofs.Contains(collider.gameObject))

@@ -342,7 +342,14 @@ public class ServerSideSettings : MonoBehaviour
             yield break;
         }
         
-        Settings fetchedSettings = Settings.FromJson(www.text);
+        Settings fetchedSettings = null;
+        try
+        {
+            fetchedSettings = Settings.FromJson(www.text);
+        }
+        catch (ArgumentException)
+        {
+        }
         if (fetchedSettings != null)
         {
             settings = fetchedSettings;
@@ -380,7 +387,14 @@ public class ServerSideSettings : MonoBehaviour
             yield break;
         }
 
-        Social fetchedSocial = Social.FromJson(www.text);
+        Social fetchedSocial = null;
+        try
+        {
+            fetchedSocial = Social.FromJson(www.text);
+        }
+        catch (ArgumentException)
+        {
+        }
         if (fetchedSocial != null)
         {
             social = fetchedSocial;
@@ -445,7 +459,8 @@ public class ServerSideSettings : MonoBehaviour
 
         foreach (var alert in alerts)
         {
-            if (alert.id > dismissedAlertId)
+            // An alert that lists game versions shows only to those versions.
+            if (alert.id > dismissedAlertId && (alert.gameVersions == null || alert.gameVersions.Length == 0 || Array.IndexOf(alert.gameVersions, NetworkManagerWiz.Instance().GameVersion()) >= 0))
             {
                 currentAlertId = alert.id;
                 alertTitle.text = Localizer.Translate(alert.title);
@@ -493,7 +508,7 @@ public class ServerSideSettings : MonoBehaviour
         }
         else
         {
-            haveLatestNewsDate = false;
+            latestNewsDate = news[0]._date;
         }
 
         string body = "\n";

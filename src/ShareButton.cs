@@ -11,6 +11,7 @@ public class ShareButton : MonoBehaviour
     public void Share()
     {
         isSharing = true;
+        StopAllCoroutines();
         StartCoroutine(WaitThenSetNotSharing());
     }
 

@@ -1,5 +1,5 @@
-// Stand-in for the ad service (UnityEngine.Advertisements): a rewarded video is always ready, and
-// showing it reports it watched to the end.
+// Stand-in for the ad service (UnityEngine.Advertisements): a rewarded video is ready unless the
+// setting ADS_NOT_READY=1 says none is loaded, and showing it reports it watched to the end.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -20,7 +20,7 @@ namespace UnityEngine.Advertisements
     {
         public static bool IsReady(string placementId)
         {
-            return true;
+            return Environment.GetEnvironmentVariable("ADS_NOT_READY") != "1";
         }
 
         public static void Show(string placementId, ShowOptions showOptions)

@@ -90,16 +90,24 @@ namespace UnityEngine
             return json.ToString();
         }
 
-        /// <summary>Null or empty text gives null; fields absent from the text keep their defaults.</summary>
+        /// <summary>Null or empty text gives null; fields absent from the text keep their defaults; text
+        /// that is not JSON throws ArgumentException, as Unity's does.</summary>
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json))
             {
                 return default(T);
             }
-            using (JsonDocument document = JsonDocument.Parse(json))
+            try
             {
-                return (T)Read(document.RootElement, typeof(T));
+                using (JsonDocument document = JsonDocument.Parse(json))
+                {
+                    return (T)Read(document.RootElement, typeof(T));
+                }
+            }
+            catch (JsonException e)
+            {
+                throw new ArgumentException("JSON parse error: " + e.Message);
             }
         }
 

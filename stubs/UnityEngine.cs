@@ -235,6 +235,11 @@ namespace UnityEngine
             coroutine.Step();
             return coroutine;
         }
+
+        public void StopAllCoroutines()
+        {
+            Engine.coroutines.ForEach(c => c.done |= c.owner == this);
+        }
     }
 
     public class Transform : Component
@@ -311,7 +316,7 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        private readonly MonoBehaviour owner;
+        internal readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         private object waitingFor;
         private int yieldFrame;

@@ -23,6 +23,7 @@ public abstract class GameTest : IDisposable
     {
         Environment.SetEnvironmentVariable("UNITY_WWW_HOST", "http://127.0.0.1:9");
         Environment.SetEnvironmentVariable("PHOTON_UNREACHABLE", null);
+        Environment.SetEnvironmentVariable("ADS_NOT_READY", null);
         PhotonServer.Rooms.Clear();
         Engine.Boot(null);
         Console.SetOut(log);

@@ -37,6 +37,9 @@ public class MenuTests : GameTest
         GameController.matchesRun = 1;
         GameController.menuTutorialStatus = 2;
         AdController.noAds = 1;
+        Environment.SetEnvironmentVariable("ADS_NOT_READY", "1");
+        Run("wait 1");
+        Assert.True(Shown("PrizeButton"));
         foreach (int minutes in new[] { 7, 20, 60, 120, 120 })
         {
             WizTimer.Instance().SetNewPrizeTime(0);
