@@ -501,15 +501,8 @@ public class ServerSideSettings : MonoBehaviour
         // Newest first, so news[0] is the latest date.
         news.Sort((Social.News n1, Social.News n2) => { return DateTime.Compare(n2._date, n1._date); });
 
-        if (!haveLatestNewsDate)
-        {
-            haveLatestNewsDate = true;
-            latestNewsDate = news[0]._date;
-        }
-        else
-        {
-            latestNewsDate = news[0]._date;
-        }
+        haveLatestNewsDate = true;
+        latestNewsDate = news[0]._date;
 
         string body = "\n";
         foreach (var n in news)
