@@ -361,7 +361,6 @@ public class NetworkManagerWiz : Photon.PunBehaviour, Chat.IChatClientListener
         if (friendsList.Add(friendId))
         {
             //this is a new friend
-            FriendStatus myStatus = new FriendStatus(true, PlayerPrefs.GetString("friendId"), PlayerPrefs.GetString("playerName"), NetworkManagerWiz.Instance().GameVersion(), false, string.Empty);
             friendsList.AddNotify(friendId);
         }
         //save new friends list
@@ -522,9 +521,7 @@ public class NetworkManagerWiz : Photon.PunBehaviour, Chat.IChatClientListener
             {
                 if (friendStatuses.ContainsKey(user))
                 {
-                    FriendStatus myStatus = friendStatuses[user];
-                    myStatus.isOnline = false;
-                    friendStatuses[user] = myStatus;
+                    friendStatuses[user].isOnline = false;
                     RefreshFriendsList();
                 }
             }
