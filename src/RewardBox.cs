@@ -27,7 +27,7 @@ public class RewardBox : MonoBehaviour
 
     [SerializeField] private MenuStart startMenuUI;
 
-    int num;
+    int coinPrize;
     bool startMenu;
     int prizeNum;
     /// <summary>
@@ -53,19 +53,19 @@ public class RewardBox : MonoBehaviour
         }
         else if (prizeNum == 1)
         {
-            fillTimer.fillAmount = Mathf.Clamp01(1 - ((WizTimer.Instance().GetTimeLeft()) / 420));
+            fillTimer.fillAmount = Mathf.Clamp01(1 - WizTimer.Instance().GetTimeLeft() / 420);
         }
         else if (prizeNum == 2)
         {
-            fillTimer.fillAmount = Mathf.Clamp01(1 - ((WizTimer.Instance().GetTimeLeft()) / 1200));
+            fillTimer.fillAmount = Mathf.Clamp01(1 - WizTimer.Instance().GetTimeLeft() / 1200);
         }
         else if (prizeNum == 3)
         {
-            fillTimer.fillAmount = Mathf.Clamp01(1 - ((WizTimer.Instance().GetTimeLeft()) / 3600));
+            fillTimer.fillAmount = Mathf.Clamp01(1 - WizTimer.Instance().GetTimeLeft() / 3600);
         }
         else if (prizeNum >= 4)
         {
-            fillTimer.fillAmount = Mathf.Clamp01(1 - ((WizTimer.Instance().GetTimeLeft()) / 7200));
+            fillTimer.fillAmount = Mathf.Clamp01(1 - WizTimer.Instance().GetTimeLeft() / 7200);
         }
 
         if (startMenu)
@@ -126,8 +126,8 @@ public class RewardBox : MonoBehaviour
         SoundManager.PlaySound2D(GameSound.Menu_DailyPrize, 1.0f);
         // The int overload of Random.Range excludes the upper bound, so the prize is 20 to 32
         // coins.
-        num = UnityEngine.Random.Range(20, 33);
-        coinPrizeText.text = "+" + num.ToString();
+        coinPrize = UnityEngine.Random.Range(20, 33);
+        coinPrizeText.text = "+" + coinPrize.ToString();
 
         opening = true;
 
@@ -141,7 +141,7 @@ public class RewardBox : MonoBehaviour
     IEnumerator GiveCoins()
     {
         yield return new WaitForSeconds(1.75f);
-        GameController.GetCoins(num);
+        GameController.GetCoins(coinPrize);
         prizeNum++;
         PlayerPrefs.SetInt("prizeNum", prizeNum);
         GameController.Save();
