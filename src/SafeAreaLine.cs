@@ -22,12 +22,12 @@ public class SafeAreaLine : MonoBehaviour
         
         // Tiling grows with radius so the dashes keep their spacing; width shrinks by 1/radius to
         // cancel out the scale, e.g. radius 8 gives width 0.1 and tiling 1.
-        float offsetDuplicate = 0.125f * Mathf.Round(radius);
+        float tiling = 0.125f * Mathf.Round(radius);
         float width = 0.8f / radius;
         
         LineRenderer lineRenderer = GetComponentInChildren<LineRenderer>();
         // This writes the shared material, so every line using that material changes too.
-        lineRenderer.sharedMaterial.SetTextureScale("_MainTex", new Vector2(offsetDuplicate, 1f));
+        lineRenderer.sharedMaterial.SetTextureScale("_MainTex", new Vector2(tiling, 1f));
         lineRenderer.startWidth = lineRenderer.endWidth = width;
     }
 }
