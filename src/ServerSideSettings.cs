@@ -207,8 +207,7 @@ public class ServerSideSettings : MonoBehaviour
                     continue;
                 news.date = news._date.ToFileTime();
             }
-            string json = JsonUtility.ToJson(this, true);
-            return json;
+            return JsonUtility.ToJson(this, true);
         }
         public static Social FromJson(string json)
         {
